@@ -333,8 +333,8 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             {
                 this.cStruct = new StructBuilder(40);
                 this.cspBusConfig = new StructBuilder(4);
-                this.cspTXBuf = new StructBuilder(4);
-                this.cspRXBuf = new StructBuilder(4);
+                this.cspTXBuf = new StructBuilder(512);
+                this.cspRXBuf = new StructBuilder(512);
                 this.cspxchEvent = new StructBuilder(4);
                 this.cStructTP = new StructBuilder(24);
             }
@@ -868,14 +868,14 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             // Bits = (NO. Bytes) * 8
             // Number of transactions = Bits / SPIBusConfig.BitCount
 
-            if ((((long)NumBytes * 8) % (long)this.SPIXP.pBusConfig.BitCount) == 0)
+            if ((((long)NumBytes * 8) % (long)(this.SPIXP.pBusConfig.BitCount + 1)) == 0)
             {                
-                this.SPIXP.xchCnt = (UInt32)((NumBytes * 8) / (long)this.SPIXP.pBusConfig.BitCount);
+                this.SPIXP.xchCnt = (UInt32)((NumBytes * 8) / (long)(this.SPIXP.pBusConfig.BitCount + 1));
             }
             else
             {
                 // Add modulator
-                this.SPIXP.xchCnt = (UInt32)((NumBytes * 8) / (long)this.SPIXP.pBusConfig.BitCount) + 1;
+                this.SPIXP.xchCnt = (UInt32)((NumBytes * 8) / (long)(this.SPIXP.pBusConfig.BitCount + 1)) + 1;
             }
 
             xchEvent = IntPtr.Zero;

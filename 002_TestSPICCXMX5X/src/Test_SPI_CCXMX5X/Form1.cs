@@ -18,8 +18,8 @@ namespace Test_SPI_CCXMX5X
 
             hSPI = new eSPI(eSPI.SPIPort.SPI1);
 
-            hSPI.BurstLength = eSPI.BurstLengthValue.BURSTLEN_8;
-            hSPI.ChipSelect = eSPI.SPIChipSelect.SPI_CS0;
+            hSPI.BurstLength = eSPI.BurstLengthValue._8bits;
+            hSPI.ChipSelect = eSPI.SPIChipSelect.CS0;
             hSPI.EnableLoopback = false;
             hSPI.UseDMA = false;
 
@@ -37,8 +37,8 @@ namespace Test_SPI_CCXMX5X
             Frequency = 1;
             nudFrequency.Value = Frequency;
 
-            hSPI.SelectPolarity = eSPI.SSPolarity.SS_LOW;
-            hSPI.Mode = eSPI.SPIMode.SPI_MODE_0;
+            hSPI.SelectPolarity = eSPI.SSPolarity.Low;
+            hSPI.Mode = eSPI.SPIMode.Mode0;
             hSPI.DataReadyControl = default(eSPI.DRCTLvalue);
         }
 
@@ -66,11 +66,11 @@ namespace Test_SPI_CCXMX5X
         private void cbBurstLength_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (cbBurstLength.SelectedIndex == 0)
-                hSPI.BurstLength = eSPI.BurstLengthValue.BURSTLEN_8;
+                hSPI.BurstLength = eSPI.BurstLengthValue._8bits;
             else if (cbBurstLength.SelectedIndex == 1)
-                hSPI.BurstLength = eSPI.BurstLengthValue.BURSTLEN_16;
+                hSPI.BurstLength = eSPI.BurstLengthValue._16bits;
             else
-                hSPI.BurstLength = eSPI.BurstLengthValue.BURSTLEN_32;
+                hSPI.BurstLength = eSPI.BurstLengthValue._32bits;
         }
 
         private void cbChipSelect_SelectedIndexChanged(object sender, EventArgs e)
@@ -107,9 +107,9 @@ namespace Test_SPI_CCXMX5X
         private void cbSSPOL_SelectedIndexChanged(object sender, EventArgs e)
         {
             if (cbSSPOL.SelectedIndex == 0)
-                hSPI.SelectPolarity = eSPI.SSPolarity.SS_LOW;
+                hSPI.SelectPolarity = eSPI.SSPolarity.Low;
             else
-                hSPI.SelectPolarity = eSPI.SSPolarity.SS_HIGH;
+                hSPI.SelectPolarity = eSPI.SSPolarity.High;
         }
 
         private void cbMode_SelectedIndexChanged(object sender, EventArgs e)

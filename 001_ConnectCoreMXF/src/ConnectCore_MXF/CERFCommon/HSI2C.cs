@@ -6,7 +6,7 @@ using Fentetor.Imported;
 
 namespace Fentetor.Drivers.ConnectCore_MXF
 {
-    public class HSI2C : I2C
+    public class HSI2C : Fentetor.Drivers.I2C
     {
         public enum HSI2CPort : uint
         {

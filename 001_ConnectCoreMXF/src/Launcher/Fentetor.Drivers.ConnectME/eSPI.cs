@@ -8,7 +8,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 	/// <summary>
 	/// SPI driver class.
 	/// </summary>
-	public class eSPI: SPI
+	public class eSPI: Fentetor.Drivers.SPI
 	{
 		#region Constants
 
