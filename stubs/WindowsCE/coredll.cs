@@ -111,13 +111,7 @@ namespace Fentetor.Imported
 
         public static bool SetLocalTime(byte[] lpSystemTime)
         {
-            DateTime time;
-            if (!FromSystemTime(lpSystemTime, out time))
-            {
-                return false;
-            }
-            clockOffset = time - DateTime.Now;
-            return true;
+            return SetClock(lpSystemTime, DateTime.Now);
         }
 
         public static void GetSystemTime(byte[] lpSystemTime)
@@ -127,12 +121,18 @@ namespace Fentetor.Imported
 
         public static bool SetSystemTime(byte[] lpSystemTime)
         {
+            return SetClock(lpSystemTime, DateTime.UtcNow);
+        }
+
+        // The clock runs on from the time set, against the host's clock
+        private static bool SetClock(byte[] lpSystemTime, DateTime now)
+        {
             DateTime time;
             if (!FromSystemTime(lpSystemTime, out time))
             {
                 return false;
             }
-            clockOffset = time - DateTime.UtcNow;
+            clockOffset = time - now;
             return true;
         }
 
