@@ -127,7 +127,6 @@ namespace Fentetor.Imported
             private readonly Dictionary<byte, byte[]> slaves = new Dictionary<byte, byte[]>();
             private readonly Dictionary<byte, byte> pointers = new Dictionary<byte, byte>();
             private bool master = true;
-            private bool slaveEnabled;
             private ushort clockRate;
             private uint frequency;
             private byte selfAddress;
@@ -148,9 +147,10 @@ namespace Fentetor.Imported
                     case 3007: this.selfAddress = input[0]; break;
                     case 3008: return new byte[] { this.selfAddress };
                     case 3009: this.Transfer(input); break;
-                    case 3010: break;
-                    case 3011: this.slaveEnabled = true; break;
-                    case 3012: this.slaveEnabled = false; break;
+                    case 3010: // reset
+                    case 3011: // enable slave
+                    case 3012: // disable slave
+                        break;
                     case 3013: this.slaveText = input; break;
                     case 3014: return this.slaveText;
                     case 3015: this.slaveSize = Word(input, 0); break;
