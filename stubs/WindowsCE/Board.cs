@@ -173,24 +173,25 @@ namespace Fentetor.Imported
                         this.pointers[address] = 0;
                     }
                     byte[] memory = this.slaves[address];
-                    byte[] data = (packet[1] == 1) ? StructBuilder.Read(Word(packet, 4), length) : new byte[length];
-                    for (int n = 0; n < length; n++)
+                    if (packet[1] == 1)
                     {
-                        if (packet[1] == 1 && n == 0)
+                        byte[] data = StructBuilder.Read(Word(packet, 4), length);
+                        if (length > 0)
                         {
                             this.pointers[address] = data[0];
                         }
-                        else if (packet[1] == 1)
+                        for (int n = 1; n < length; n++)
                         {
                             memory[(this.pointers[address] + n - 1) & 0xFF] = data[n];
                         }
-                        else
+                    }
+                    else
+                    {
+                        byte[] data = new byte[length];
+                        for (int n = 0; n < length; n++)
                         {
                             data[n] = memory[(this.pointers[address] + n) & 0xFF];
                         }
-                    }
-                    if (packet[1] != 1)
-                    {
                         StructBuilder.Write(Word(packet, 4), data);
                     }
                     StructBuilder.Write(Word(packet, 12), new byte[4]);
