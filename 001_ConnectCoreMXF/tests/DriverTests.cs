@@ -78,6 +78,26 @@ namespace ConnectCore_MXF.Tests
             read = new byte[2];
             Assert.True(i2c.WriteRead(ref register, 1, ref read, 2));
             Assert.Equal(new byte[] { 0xBB, 0xCC }, read);
+
+            // a write of more than four bytes before the read
+            byte[] longWrite = { 0x30, 1, 2, 3, 4 };
+            read = new byte[4];
+            Assert.True(i2c.WriteRead(ref longWrite, longWrite.Length, ref read, 4));
+            Assert.Equal(new byte[] { 1, 2, 3, 4 }, read);
+
+            // an array longer than the 512-byte packet buffer, with a small count
+            byte[] large = new byte[600];
+            large[0] = 0x21;
+            Assert.True(i2c.Write(ref large, 1));
+            Assert.True(i2c.Read(ref large, 2));
+            Assert.Equal(new byte[] { 0xBB, 0xCC }, SubArray(large, 2));
+
+            // another port reaches its own bus, not the first one opened
+            I2C other = new I2C(I2C.I2CPort.I2C2);
+            other.Addr = 0x51;
+            read = new byte[2];
+            Assert.True(other.WriteRead(ref register, 1, ref read, 2));
+            Assert.Equal(new byte[2], read);
         }
 
         [Fact]
@@ -118,6 +138,12 @@ namespace ConnectCore_MXF.Tests
             Assert.True(hsi2c.Read(ref read, 2));
             Assert.Equal(new byte[] { 0x11, 0x22 }, read);
             Assert.Equal(0, hsi2c.Result);
+
+            byte[] large = new byte[600];
+            large[0] = 0x05;
+            Assert.True(hsi2c.Write(ref large, 1));
+            Assert.True(hsi2c.Read(ref large, 2));
+            Assert.Equal(new byte[] { 0x11, 0x22 }, SubArray(large, 2));
         }
 
         [Fact]

@@ -291,7 +291,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 }
                 set
                 {
-                    pBuffer.Set(0,value,value.Length);       // set 
+                    pBuffer.Set(0,value,Math.Min(value.Length,pBuffer.GetSize()));       // set 
                     cStruct.SetStruct(8,pBuffer);    // set struct, offset in cStruct beginning of data (8), and pBuffer size
                 }
             }
@@ -758,7 +758,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 HSI2CP=t;
 
                 // OutBuf - returned from helper - contains data.
-                for(int i =0; i < Buffer.Length; i++)
+                for(int i =0; i < Math.Min(Buffer.Length,512); i++)
                     Buffer[i] = HSI2CP.pbyBuf[i];
                 return false;
             }
@@ -768,7 +768,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             HSI2CP=t;
 
             // OutBuf - returned from helper - contains data.
-            for(int i = 0; i < Buffer.Length; i++)
+            for(int i = 0; i < Math.Min(Buffer.Length,512); i++)
                 Buffer[i] = HSI2CP.pbyBuf[i];
 
             return true;
@@ -809,7 +809,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 HSI2CP=t;
 
                 // OutBuf - returned from helper - contains data.
-                for(int i = 0; i < Buffer.Length; i++)
+                for(int i = 0; i < Math.Min(Buffer.Length,512); i++)
                     Buffer[i] = HSI2CP.pbyBuf[i];
 
                 return false;
@@ -820,7 +820,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             HSI2CP=t;
 
             // OutBuf - returned from helper - contains data.
-            for(int i = 0; i < Buffer.Length; i++)
+            for(int i = 0; i < Math.Min(Buffer.Length,512); i++)
                 Buffer[i] = HSI2CP.pbyBuf[i];
 
             return true;

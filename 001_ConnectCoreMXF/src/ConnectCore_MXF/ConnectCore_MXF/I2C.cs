@@ -199,7 +199,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                     return ret;
                 }
                 set{
-                    pBuffer.Set(0, value, value.Length);
+                    pBuffer.Set(0, value, Math.Min(value.Length, pBuffer.GetSize()));
                     cStruct.SetStruct(8, pBuffer);
                 }
             }
@@ -320,7 +320,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 
             public I2C_PACKET_DOUBLE(){
                 this.cStruct = new StructBuilder(PACKET_SIZE * 2);
-                this.pBuffer1 = new StructBuilder(4);
+                this.pBuffer1 = new StructBuilder(I2C_TXBUFFERSIZE);
                 this.pBuffer2 = new StructBuilder(I2C_TXBUFFERSIZE);
                 this.pResult1 = new StructBuilder(4);
                 this.pResult2 = new StructBuilder(4);
@@ -390,7 +390,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                     return ret;
                 }
                 set{
-                    pBuffer1.Set(0, value, value.Length);
+                    pBuffer1.Set(0, value, Math.Min(value.Length, pBuffer1.GetSize()));
                     cStruct.SetStruct(8, pBuffer1);
                 }
             }
@@ -404,7 +404,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                     return ret;
                 }
                 set{
-                    pBuffer2.Set(0, value, value.Length);
+                    pBuffer2.Set(0, value, Math.Min(value.Length, pBuffer2.GetSize()));
                     cStruct.SetStruct(28, pBuffer2);
                 }
             }
@@ -636,7 +636,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
         private static uint I2C_IOCTL_SET_SLAVESIZE { get { return WINIOCTL_H.CTL_CODE(DeviceType.I2C, (uint)IOCodes.SET_SLAVESIZE, MethodType.METHOD_BUFFERED, AccessType.FILE_ANY_ACCESS); } }
         private static uint I2C_IOCTL_GET_SLAVESIZE { get { return WINIOCTL_H.CTL_CODE(DeviceType.I2C, (uint)IOCodes.GET_SLAVESIZE, MethodType.METHOD_BUFFERED, AccessType.FILE_ANY_ACCESS); } }
 
-        private static DriverIO hI2C = new DriverIO();
+        private DriverIO hI2C = new DriverIO();
 
         public I2C(I2CPort I2Cnumber)
         {
@@ -885,7 +885,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 i2cP = ConvertBuffertoI2CP(CompleteBuffer);
                 I2CP = i2cP;
 
-                for (int i = 0; i < Buffer.Length; i++)
+                for (int i = 0; i < Math.Min(Buffer.Length, I2C_TXBUFFERSIZE); i++)
                 {
                     Buffer[i] = I2CP.pbyBuf[i];
                 }
@@ -896,7 +896,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             i2cP = ConvertBuffertoI2CP(CompleteBuffer);
             I2CP = i2cP;
 
-            for (int i = 0; i < Buffer.Length; i++)
+            for (int i = 0; i < Math.Min(Buffer.Length, I2C_TXBUFFERSIZE); i++)
             {
                 Buffer[i] = I2CP.pbyBuf[i];
             }
@@ -937,7 +937,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 i2cP = ConvertBuffertoI2CP_DOUBLE(2, CompleteBuffer);
                 I2CP = i2cP;
 
-                for (int i = 0; i < ReadBuffer.Length; i++)
+                for (int i = 0; i < Math.Min(ReadBuffer.Length, I2C_TXBUFFERSIZE); i++)
                 {
                     ReadBuffer[i] = I2CP.pbyBuf[i];
                 }
@@ -948,7 +948,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             i2cP = ConvertBuffertoI2CP_DOUBLE(2, CompleteBuffer);
             I2CP = i2cP;
 
-            for (int i = 0; i < ReadBuffer.Length; i++)
+            for (int i = 0; i < Math.Min(ReadBuffer.Length, I2C_TXBUFFERSIZE); i++)
             {
                 ReadBuffer[i] = I2CP.pbyBuf[i];
             }
@@ -979,7 +979,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 i2cP = ConvertBuffertoI2CP(CompleteBuffer);
                 I2CP = i2cP;
 
-                for (int i = 0; i < Buffer.Length; i++)
+                for (int i = 0; i < Math.Min(Buffer.Length, I2C_TXBUFFERSIZE); i++)
                 {
                     Buffer[i] = I2CP.pbyBuf[i];
                 }
@@ -990,7 +990,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             i2cP = ConvertBuffertoI2CP(CompleteBuffer);
             I2CP = i2cP;
 
-            for (int i = 0; i < Buffer.Length; i++)
+            for (int i = 0; i < Math.Min(Buffer.Length, I2C_TXBUFFERSIZE); i++)
             {
                 Buffer[i] = I2CP.pbyBuf[i];
             }
