@@ -46,6 +46,32 @@ namespace Target_Reboot.Tests
         }
 
         [Fact]
+        public void Exec_LogsInWhenTheOptionsComeWithTheLoginPrompt()
+        {
+            TcpListener listener = Listen("WinCE", "Yes");
+            Task<string> served = Task.Run(() =>
+            {
+                using (TcpClient client = listener.AcceptTcpClient())
+                {
+                    // IAC WILL ECHO, IAC WILL SUPPRESS-GO-AHEAD and the prompt in one packet
+                    NetworkStream stream = client.GetStream();
+                    stream.ReadTimeout = 10000;
+                    Send(stream, "\xFF\xFB\x01\xFF\xFB\x03login: ");
+                    string login = ReadLine(stream);
+                    Send(stream, "Password: ");
+                    string password = ReadLine(stream);
+                    Send(stream, "\r\n\\> ");
+                    return login + "/" + password + "/" + ReadLine(stream);
+                }
+            });
+            Connect.reboot_checked = true;
+
+            Assert.True(Exec(new Connect(), Command));
+            Assert.Equal("root/secret/reset", Pump(served));
+            listener.Stop();
+        }
+
+        [Fact]
         public void Exec_AsksFirstAndRebootsOnYes()
         {
             TcpListener listener = Listen("WinCE", "No");
@@ -141,6 +167,32 @@ namespace Target_Reboot.Tests
                 "<Configuration><General><IP>127.0.0.1</IP><Telnet_Port>{0}</Telnet_Port><OS>{1}</OS><Telnet_Auth>{2}</Telnet_Auth>" +
                 "<Telnet_Login>root</Telnet_Login><Telnet_Password>secret</Telnet_Password><Telnet_Timeout>8</Telnet_Timeout></General></Configuration>",
                 port, os, auth));
+        }
+
+        private static void Send(NetworkStream stream, string text)
+        {
+            byte[] bytes = Array.ConvertAll(text.ToCharArray(), c => (byte)c);
+            stream.Write(bytes, 0, bytes.Length);
+        }
+
+        // A line as the target's terminal gets it: option commands (IAC and two bytes) and CR taken out
+        private static string ReadLine(NetworkStream stream)
+        {
+            string line = "";
+            int c;
+            while ((c = stream.ReadByte()) != -1 && c != '\n')
+            {
+                if (c == 0xFF)
+                {
+                    stream.ReadByte();
+                    stream.ReadByte();
+                }
+                else if (c != '\r')
+                {
+                    line += (char)c;
+                }
+            }
+            return line;
         }
 
         private static bool Exec(Connect connect, string command)

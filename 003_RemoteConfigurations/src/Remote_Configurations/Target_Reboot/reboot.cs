@@ -12,7 +12,7 @@ namespace Target_Reboot
 
         private TelnetSession ts;
         public ConnectingDialog CDialog;
-        public bool working;
+        public volatile bool working;
         public bool not_sent = true;
         
         

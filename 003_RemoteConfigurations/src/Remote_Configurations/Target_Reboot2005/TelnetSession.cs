@@ -72,6 +72,7 @@ namespace Target_Reboot
 					if (m_byBuff[0]==0xFF)
 						{
 							int i;
+							bool answered = false; // a login or password answer starts the next receive itself
 							byte[] newarray= new byte[nBytesRec];
 							
 							for (i=0;i<nBytesRec;i++)
@@ -106,19 +107,29 @@ namespace Target_Reboot
 										if (need_auth)
 										{
 											if (is_login(sRecieved)) //Received Login
+											{
 												send_user();
+												answered = true;
+											}
 											else
 												if (is_pass(sRecieved))
+												{
 													send_pass();
+													answered = true;
+												}
 										}
 										else
 											treboot.connection_finished();
 									
+									Array.Resize(ref newarray, i); // answer the options only, not the text after them
 									i=nBytesRec;
 								}
 							}
 							
-							DoSend2(newarray);
+							if (answered)
+								telnetSocket.Send(newarray, 0, newarray.Length, SocketFlags.None);
+							else
+								DoSend2(newarray);
 							
 						}
 						else
