@@ -91,7 +91,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 
             if (hADC.CreateFile("ADC1:",
                                 Fentetor.Common.GenericAccessRights.GENERIC_READ | Fentetor.Common.GenericAccessRights.GENERIC_WRITE,
-                                0x00000000,
+                                Fentetor.Common.ShareMode.NoShare,
                                 Fentetor.Common.CreationDisposition.OPEN_EXISTING,
                                 Fentetor.Common.FileAttrib.FILE_ATTRIBUTE_NORMAL
                                 ) == false)

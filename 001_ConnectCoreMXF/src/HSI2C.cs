@@ -457,9 +457,9 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             // HSI2C Struct userspace
             HSI2C_P                 = new HSI2C_PACKET();
             string                 DriverName=null;
-            switch((uint)HSI2Cnumber)
+            switch(HSI2Cnumber)
             {
-                case 1:
+                case HSI2CPort.HSI2C1:
                     DriverName = "HIC1:";
                     break;
                 default:
@@ -470,9 +470,9 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 if(!hHSI2C.CreateFile(
                     DriverName,
                     GenericAccessRights.GENERIC_READ | GenericAccessRights.GENERIC_WRITE,
-                    0,
+                    ShareMode.NoShare,
                     CreationDisposition.OPEN_EXISTING,
-                    0
+                    FileAttrib.None
                     ))   
                 {
                     throw new Exception("[I2C]CreateFile failed");

@@ -156,7 +156,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             StructBuilder cStructTB;
 
             public I2C_PACKET(){
-                this.cStruct = new StructBuilder(20);
+                this.cStruct = new StructBuilder(PACKET_SIZE);
                 this.pBuffer = new StructBuilder(I2C_TXBUFFERSIZE);
                 this.pResult = new StructBuilder(4);
 
@@ -239,26 +239,26 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 byte[] bytes = new byte[cStruct.GetSize()];
                 cStruct.Get(0, ref bytes);
                 
-                byte[] bytes2 = new byte[16];
-                bytes2[0] =  bytes[0];
-                bytes2[1] =  bytes[4];
-                bytes2[2] =  0;
-                bytes2[3] =  0;
-                bytes2[4] =  bytes[8];
-                bytes2[5] =  bytes[9];
-                bytes2[6] =  bytes[10];
-                bytes2[7] =  bytes[11];
-                bytes2[8] =  bytes[12];	
-                bytes2[9] =  bytes[13];
-                bytes2[10] =  0;
-                bytes2[11] =  0;
-                bytes2[12] =  bytes[16];
-                bytes2[13] =  bytes[17];	
-                bytes2[14] =  bytes[18];
-                bytes2[15] =  bytes[19];
+                byte[] packed = new byte[16];
+                packed[0] =  bytes[0];
+                packed[1] =  bytes[4];
+                packed[2] =  0;
+                packed[3] =  0;
+                packed[4] =  bytes[8];
+                packed[5] =  bytes[9];
+                packed[6] =  bytes[10];
+                packed[7] =  bytes[11];
+                packed[8] =  bytes[12];	
+                packed[9] =  bytes[13];
+                packed[10] =  0;
+                packed[11] =  0;
+                packed[12] =  bytes[16];
+                packed[13] =  bytes[17];	
+                packed[14] =  bytes[18];
+                packed[15] =  bytes[19];
 
 	
-                cStruct.Set(0, bytes2, 16);
+                cStruct.Set(0, packed, 16);
                 
                 cStructTB.SetStruct(0, cStruct);
 
@@ -277,31 +277,31 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             public void SetBytes(byte[] data){
                 cStructTB.Set(0, data);
                 
-                byte[] bytes2 = new byte[cStruct.GetSize()];
-                cStruct.Get(0, ref bytes2);
+                byte[] packed = new byte[cStruct.GetSize()];
+                cStruct.Get(0, ref packed);
                 
-                byte[] bytes = new byte[20];
+                byte[] bytes = new byte[PACKET_SIZE];
                 
-                bytes[0]= bytes2[0];
+                bytes[0]= packed[0];
                 bytes[1]= 0;
                 bytes[2]= 0;
                 bytes[3]= 0;
-                bytes[4]= bytes2[1];
+                bytes[4]= packed[1];
                 bytes[5]= 0;
                 bytes[6]= 0;
                 bytes[7]= 0;
-                bytes[8]= bytes2[4];
-                bytes[9]= bytes2[5];
-                bytes[10]= bytes2[6];
-                bytes[11]= bytes2[7];
-                bytes[12]= bytes2[8];
-                bytes[13]= bytes2[9];
+                bytes[8]= packed[4];
+                bytes[9]= packed[5];
+                bytes[10]= packed[6];
+                bytes[11]= packed[7];
+                bytes[12]= packed[8];
+                bytes[13]= packed[9];
                 bytes[14]= 0;
                 bytes[15]= 0;
-                bytes[16]= bytes2[12];
-                bytes[17]= bytes2[13];
-                bytes[18]= bytes2[14];
-                bytes[19]= bytes2[15];
+                bytes[16]= packed[12];
+                bytes[17]= packed[13];
+                bytes[18]= packed[14];
+                bytes[19]= packed[15];
                 
                 cStruct.Set(0, bytes, bytes.Length);
 
@@ -477,42 +477,42 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 byte[] bytes = new byte[cStruct.GetSize()];
                 cStruct.Get(0, ref bytes);
                 
-                byte[] bytes2 = new byte[32];
-                bytes2[0] =  bytes[0];
-                bytes2[1] =  bytes[4];
-                bytes2[2] =  0;
-                bytes2[3] =  0;
-                bytes2[4] =  bytes[8];
-                bytes2[5] =  bytes[9];
-                bytes2[6] =  bytes[10];
-                bytes2[7] =  bytes[11];
-                bytes2[8] =  bytes[12];	
-                bytes2[9] =  bytes[13];
-                bytes2[10] =  0;
-                bytes2[11] =  0;
-                bytes2[12] =  bytes[16];
-                bytes2[13] =  bytes[17];	
-                bytes2[14] =  bytes[18];
-                bytes2[15] =  bytes[19];
+                byte[] packed = new byte[32];
+                packed[0] =  bytes[0];
+                packed[1] =  bytes[4];
+                packed[2] =  0;
+                packed[3] =  0;
+                packed[4] =  bytes[8];
+                packed[5] =  bytes[9];
+                packed[6] =  bytes[10];
+                packed[7] =  bytes[11];
+                packed[8] =  bytes[12];	
+                packed[9] =  bytes[13];
+                packed[10] =  0;
+                packed[11] =  0;
+                packed[12] =  bytes[16];
+                packed[13] =  bytes[17];	
+                packed[14] =  bytes[18];
+                packed[15] =  bytes[19];
 
-                bytes2[16] =  bytes[20];
-                bytes2[17] =  bytes[24];
-                bytes2[18] =  0;
-                bytes2[19] =  0;
-                bytes2[20] =  bytes[28];
-                bytes2[21] =  bytes[29];
-                bytes2[22] =  bytes[30];
-                bytes2[23] =  bytes[31];
-                bytes2[24] =  bytes[32];	
-                bytes2[25] =  bytes[33];
-                bytes2[26] =  0;
-                bytes2[27] =  0;
-                bytes2[28] =  bytes[36];
-                bytes2[29] =  bytes[37];	
-                bytes2[30] =  bytes[38];
-                bytes2[31] =  bytes[39];
+                packed[16] =  bytes[20];
+                packed[17] =  bytes[24];
+                packed[18] =  0;
+                packed[19] =  0;
+                packed[20] =  bytes[28];
+                packed[21] =  bytes[29];
+                packed[22] =  bytes[30];
+                packed[23] =  bytes[31];
+                packed[24] =  bytes[32];	
+                packed[25] =  bytes[33];
+                packed[26] =  0;
+                packed[27] =  0;
+                packed[28] =  bytes[36];
+                packed[29] =  bytes[37];	
+                packed[30] =  bytes[38];
+                packed[31] =  bytes[39];
 	
-                cStruct.Set(0, bytes2, 32);
+                cStruct.Set(0, packed, 32);
                 
                 cStructTB.SetStruct(0, cStruct);
 
@@ -530,52 +530,52 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             public void SetBytes(byte[] data){
                 cStructTB.Set(0, data);
                 
-                byte[] bytes2 = new byte[cStruct.GetSize()];
-                cStruct.Get(0, ref bytes2);
+                byte[] packed = new byte[cStruct.GetSize()];
+                cStruct.Get(0, ref packed);
                 
-                byte[] bytes = new byte[40];
+                byte[] bytes = new byte[PACKET_SIZE * 2];
                 
-                bytes[0]= bytes2[0];
+                bytes[0]= packed[0];
                 bytes[1]= 0;
                 bytes[2]= 0;
                 bytes[3]= 0;
-                bytes[4]= bytes2[1];
+                bytes[4]= packed[1];
                 bytes[5]= 0;
                 bytes[6]= 0;
                 bytes[7]= 0;
-                bytes[8]= bytes2[4];
-                bytes[9]= bytes2[5];
-                bytes[10]= bytes2[6];
-                bytes[11]= bytes2[7];
-                bytes[12]= bytes2[8];
-                bytes[13]= bytes2[9];
+                bytes[8]= packed[4];
+                bytes[9]= packed[5];
+                bytes[10]= packed[6];
+                bytes[11]= packed[7];
+                bytes[12]= packed[8];
+                bytes[13]= packed[9];
                 bytes[14]= 0;
                 bytes[15]= 0;
-                bytes[16]= bytes2[12];
-                bytes[17]= bytes2[13];
-                bytes[18]= bytes2[14];
-                bytes[19]= bytes2[15];
+                bytes[16]= packed[12];
+                bytes[17]= packed[13];
+                bytes[18]= packed[14];
+                bytes[19]= packed[15];
                 
-                bytes[20]= bytes2[16];
+                bytes[20]= packed[16];
                 bytes[21]= 0;
                 bytes[22]= 0;
                 bytes[23]= 0;
-                bytes[24]= bytes2[17];
+                bytes[24]= packed[17];
                 bytes[25]= 0;
                 bytes[26]= 0;
                 bytes[27]= 0;
-                bytes[28]= bytes2[20];
-                bytes[29]= bytes2[21];
-                bytes[30]= bytes2[22];
-                bytes[31]= bytes2[23];
-                bytes[32]= bytes2[24];
-                bytes[33]= bytes2[25];
+                bytes[28]= packed[20];
+                bytes[29]= packed[21];
+                bytes[30]= packed[22];
+                bytes[31]= packed[23];
+                bytes[32]= packed[24];
+                bytes[33]= packed[25];
                 bytes[34]= 0;
                 bytes[35]= 0;
-                bytes[36]= bytes2[28];
-                bytes[37]= bytes2[29];
-                bytes[38]= bytes2[30];
-                bytes[39]= bytes2[31];
+                bytes[36]= packed[28];
+                bytes[37]= packed[29];
+                bytes[38]= packed[30];
+                bytes[39]= packed[31];
 	
                 cStruct.Set(0, bytes, bytes.Length);
             }

@@ -19,7 +19,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
         public PowerManagement()
         {
             hPM = new DriverIO();
-            if (!hPM.CreateFile("PWR1:", GenericAccessRights.GENERIC_WRITE | GenericAccessRights.GENERIC_READ, 0, CreationDisposition.OPEN_EXISTING, 0))
+            if (!hPM.CreateFile("PWR1:", GenericAccessRights.GENERIC_WRITE | GenericAccessRights.GENERIC_READ, ShareMode.NoShare, CreationDisposition.OPEN_EXISTING, FileAttrib.None))
                 throw new Exception("[PowerManagement]CreateFile failed");
         }
 
@@ -62,49 +62,49 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 
             public Int16 Year
             {
-                get     { Byte[] ciph = new Byte[2]; cStruct.Get(0,2,ref ciph); return FentetorMath.BuffToShort(ciph,0,true); }
-                set     { Byte[] ciph = new Byte[2]; FentetorMath.ShortToBuff(ciph,0,value,true); cStruct.Set(0,ciph); }
+                get     { Byte[] buffer = new Byte[2]; cStruct.Get(0,2,ref buffer); return FentetorMath.BuffToShort(buffer,0,true); }
+                set     { Byte[] buffer = new Byte[2]; FentetorMath.ShortToBuff(buffer,0,value,true); cStruct.Set(0,buffer); }
             }
             public Int16 Month
             {
-                get     { Byte[] ciph = new Byte[2]; cStruct.Get(2,2,ref ciph); return FentetorMath.BuffToShort(ciph,0,true); }
-                set     { Byte[] ciph = new Byte[2]; FentetorMath.ShortToBuff(ciph,0,value,true); cStruct.Set(2,ciph); }
+                get     { Byte[] buffer = new Byte[2]; cStruct.Get(2,2,ref buffer); return FentetorMath.BuffToShort(buffer,0,true); }
+                set     { Byte[] buffer = new Byte[2]; FentetorMath.ShortToBuff(buffer,0,value,true); cStruct.Set(2,buffer); }
             }
             public Drivers.RTC.DayOfWeek DayWeek
             {
-                get     { Byte[] ciph = new Byte[2]; cStruct.Get(4,2,ref ciph); return (Fentetor.Drivers.RTC.DayOfWeek)FentetorMath.BuffToShort(ciph,0,true); }
-                set     { Byte[] ciph = new Byte[2]; FentetorMath.ShortToBuff(ciph,0,(short)value,true); cStruct.Set(4,ciph); }
+                get     { Byte[] buffer = new Byte[2]; cStruct.Get(4,2,ref buffer); return (Fentetor.Drivers.RTC.DayOfWeek)FentetorMath.BuffToShort(buffer,0,true); }
+                set     { Byte[] buffer = new Byte[2]; FentetorMath.ShortToBuff(buffer,0,(short)value,true); cStruct.Set(4,buffer); }
             }
             public Int16 Day
             {
-                get     { Byte[] ciph = new Byte[2]; cStruct.Get(6,2,ref ciph); return FentetorMath.BuffToShort(ciph,0,true); }
-                set     { Byte[] ciph = new Byte[2]; FentetorMath.ShortToBuff(ciph,0,value,true); cStruct.Set(6,ciph); }
+                get     { Byte[] buffer = new Byte[2]; cStruct.Get(6,2,ref buffer); return FentetorMath.BuffToShort(buffer,0,true); }
+                set     { Byte[] buffer = new Byte[2]; FentetorMath.ShortToBuff(buffer,0,value,true); cStruct.Set(6,buffer); }
             }
             public Int16 Hour
             {
-                get     { Byte[] ciph = new Byte[2]; cStruct.Get(8,2,ref ciph); return FentetorMath.BuffToShort(ciph,0,true); }
-                set     { Byte[] ciph = new Byte[2]; FentetorMath.ShortToBuff(ciph,0,value,true); cStruct.Set(8,ciph); }
+                get     { Byte[] buffer = new Byte[2]; cStruct.Get(8,2,ref buffer); return FentetorMath.BuffToShort(buffer,0,true); }
+                set     { Byte[] buffer = new Byte[2]; FentetorMath.ShortToBuff(buffer,0,value,true); cStruct.Set(8,buffer); }
             }
             public Int16 Minute
             {
-                get     { Byte[] ciph = new Byte[2]; cStruct.Get(10,2,ref ciph); return FentetorMath.BuffToShort(ciph, 0, true); }
-                set     { Byte[] ciph = new Byte[2]; FentetorMath.ShortToBuff(ciph, 0, value, true); cStruct.Set(10, ciph); }
+                get     { Byte[] buffer = new Byte[2]; cStruct.Get(10,2,ref buffer); return FentetorMath.BuffToShort(buffer, 0, true); }
+                set     { Byte[] buffer = new Byte[2]; FentetorMath.ShortToBuff(buffer, 0, value, true); cStruct.Set(10, buffer); }
             }
             public Int16 Second
             {
-                get     { Byte[] ciph = new Byte[2]; cStruct.Get(12,2,ref ciph); return FentetorMath.BuffToShort(ciph, 0, true); }
-                set     { Byte[] ciph = new Byte[2]; FentetorMath.ShortToBuff(ciph, 0, value, true); cStruct.Set(12, ciph); }
+                get     { Byte[] buffer = new Byte[2]; cStruct.Get(12,2,ref buffer); return FentetorMath.BuffToShort(buffer, 0, true); }
+                set     { Byte[] buffer = new Byte[2]; FentetorMath.ShortToBuff(buffer, 0, value, true); cStruct.Set(12, buffer); }
             }
             public Int16 Millisecond
             {
-                get     { Byte[] ciph = new Byte[2]; cStruct.Get(14,2,ref ciph); return FentetorMath.BuffToShort(ciph, 0, true); }
-                set     { Byte[] ciph = new Byte[2]; FentetorMath.ShortToBuff(ciph, 0, value, true); cStruct.Set(14, ciph); }
+                get     { Byte[] buffer = new Byte[2]; cStruct.Get(14,2,ref buffer); return FentetorMath.BuffToShort(buffer, 0, true); }
+                set     { Byte[] buffer = new Byte[2]; FentetorMath.ShortToBuff(buffer, 0, value, true); cStruct.Set(14, buffer); }
             }
             public Byte[] GetBytes()
             {
-                Byte[] ciph = new Byte[cStruct.GetSize()];
-                cStruct.Get(0, ref ciph);
-                return ciph;
+                Byte[] buffer = new Byte[cStruct.GetSize()];
+                cStruct.Get(0, ref buffer);
+                return buffer;
             }
             public void SetBytes(Byte[] data)
             {

@@ -168,13 +168,11 @@ namespace Fentetor.Drivers.ConnectCore_MXF
         {
             SPIXP.pBusConfig = SPIBC;
             string SPInum;
-            uint Phase, Polarity2;
+            uint Phase, ClockPolarity;
 
-            int SPI = (int)SPInumber;
-
-            switch (SPI)
+            switch (SPInumber)
             {
-                case 3:
+                case SPIPort.SPI3:
                     SPInum = "SPI3:";
                     SPIXP.pBusConfig.ChipSelect = 3;
                     break;
@@ -186,7 +184,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 
             if (hSPI.CreateFile(SPInum,
                                 Fentetor.Common.GenericAccessRights.GENERIC_READ | Fentetor.Common.GenericAccessRights.GENERIC_WRITE,
-                                0x00000000,
+                                Fentetor.Common.ShareMode.NoShare,
                                 Fentetor.Common.CreationDisposition.OPEN_EXISTING,
                                 Fentetor.Common.FileAttrib.FILE_ATTRIBUTE_NORMAL
                                 ) == false)
@@ -199,22 +197,22 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             {
                 case SPIMode.Mode0:
                     Phase = SIO_SPI_CLKPHA_A;  // CPHA
-                    Polarity2 = SIO_SPI_CLKPOL_HIGH; //CPOL
+                    ClockPolarity = SIO_SPI_CLKPOL_HIGH; //CPOL
                     this.InternalMode = SPIMode.Mode0;
                     break;
                 case SPIMode.Mode1:
                     Phase = SIO_SPI_CLKPHA_B;
-                    Polarity2 = SIO_SPI_CLKPOL_HIGH;
+                    ClockPolarity = SIO_SPI_CLKPOL_HIGH;
                     this.InternalMode = SPIMode.Mode1;
                     break;
                 case SPIMode.Mode2:
                     Phase = SIO_SPI_CLKPHA_A;
-                    Polarity2 = SIO_SPI_CLKPOL_LOW;
+                    ClockPolarity = SIO_SPI_CLKPOL_LOW;
                     this.InternalMode = SPIMode.Mode2;
                     break;
                 case SPIMode.Mode3:
                     Phase = SIO_SPI_CLKPHA_B;
-                    Polarity2 = SIO_SPI_CLKPOL_LOW;
+                    ClockPolarity = SIO_SPI_CLKPOL_LOW;
                     this.InternalMode = SPIMode.Mode3;
                     break;
                 default:
@@ -224,7 +222,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 
             // Polarity
             // POL     0 => Low(default), 1 => High 
-            if (Polarity2 == SIO_SPI_CLKPOL_LOW)
+            if (ClockPolarity == SIO_SPI_CLKPOL_LOW)
             {
                 this.SPIXP.pBusConfig.POL = true;
             }

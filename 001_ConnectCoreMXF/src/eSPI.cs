@@ -458,13 +458,13 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 			uint SPICPHA;
 			uint SPICPOL;
 
-			switch ((int)SPInumber)
+			switch (SPInumber)
 			{
-				case (int)SPIPort.SPI1:
+				case SPIPort.SPI1:
 					SPI = "SPI1:";
 					SPIXP.pBusConfig.ChannelSelect = 1;
 					break;
-				case (int)SPIPort.SPI2:
+				case SPIPort.SPI2:
 					SPI = "SPI2:";
 					SPIXP.pBusConfig.ChannelSelect = 2;
 					break;
@@ -472,29 +472,29 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 					throw new Exception("[eSPI]Invalid SPI device for this platform");
 			}
 
-			if (heSPI.CreateFile(SPI, GenericAccessRights.GENERIC_READ | GenericAccessRights.GENERIC_WRITE, 0, CreationDisposition.OPEN_EXISTING, FileAttrib.Normal) == false)
+			if (heSPI.CreateFile(SPI, GenericAccessRights.GENERIC_READ | GenericAccessRights.GENERIC_WRITE, ShareMode.NoShare, CreationDisposition.OPEN_EXISTING, FileAttrib.Normal) == false)
 			{
 				throw new Exception("[eSPI]CreateFile failed");
 			}
 
-			switch ((int)Mode)
+			switch (Mode)
 			{
-				case (int)SPIMode.Mode0:
+				case SPIMode.Mode0:
 					SPICPHA = SIO_SPI_CLKPHA_A;
 					SPICPOL = SIO_SPI_CLKPOL_HIGH; 
 					InternalMode = SPIMode.Mode0;
 					break;
-				case (int)SPIMode.Mode1:
+				case SPIMode.Mode1:
 					SPICPHA = SIO_SPI_CLKPHA_B;
 					SPICPOL = SIO_SPI_CLKPOL_HIGH;
 					InternalMode = SPIMode.Mode1;
 					break;
-				case (int)SPIMode.Mode2:
+				case SPIMode.Mode2:
 					SPICPHA = SIO_SPI_CLKPHA_A;
 					SPICPOL = SIO_SPI_CLKPOL_LOW;
 					InternalMode = SPIMode.Mode2;
 					break;
-				case (int)SPIMode.Mode3:
+				case SPIMode.Mode3:
 					SPICPHA = SIO_SPI_CLKPHA_B;
 					SPICPOL = SIO_SPI_CLKPOL_LOW;
 					InternalMode = SPIMode.Mode3;
@@ -622,24 +622,24 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 				uint SPICPHA;
 				uint SPICPOL;
 				
-				switch ((int)value)
+				switch (value)
 				{
-					case (int)SPIMode.Mode0:
+					case SPIMode.Mode0:
 						SPICPHA = SIO_SPI_CLKPHA_A;
 						SPICPOL = SIO_SPI_CLKPOL_HIGH; 
 						InternalMode = SPIMode.Mode0;
 						break;
-					case (int)SPIMode.Mode1:
+					case SPIMode.Mode1:
 						SPICPHA = SIO_SPI_CLKPHA_B;
 						SPICPOL = SIO_SPI_CLKPOL_HIGH;
 						InternalMode = SPIMode.Mode1;
 						break;
-					case (int)SPIMode.Mode2:
+					case SPIMode.Mode2:
 						SPICPHA = SIO_SPI_CLKPHA_A;
 						SPICPOL = SIO_SPI_CLKPOL_LOW;
 						InternalMode = SPIMode.Mode2;
 						break;
-					case (int)SPIMode.Mode3:
+					case SPIMode.Mode3:
 						SPICPHA = SIO_SPI_CLKPHA_B;
 						SPICPOL = SIO_SPI_CLKPOL_LOW;
 						InternalMode = SPIMode.Mode3;
@@ -860,7 +860,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 					}
 					else
 					{
-						byte[] dummy = new byte[24];
+						byte[] structBuff = new byte[24];
 						SPIXP.pTXBuf = InBuffer;
 						SPIXP.pRXBuf = OutBuffer;
 						if ((NumBytes * 8) % (long)(SPIXP.pBusConfig.BurstLength) == 0)
@@ -874,16 +874,16 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 						IntPtr Handle = IntPtr.Zero;
 						SPIXP.xchEvent = "TX";
 						SPIXP.xchEventLength = 0;
-						dummy = ConvertSPITPtoBuffer(SPIXP);
+						structBuff = ConvertSPITPtoBuffer(SPIXP);
 
-						if (heSPI.DeviceIOControl(CSPI_IOCTL_EXCHANGE, ref dummy, dummy.Length, ref dummy, 0) == false)
+						if (heSPI.DeviceIOControl(CSPI_IOCTL_EXCHANGE, ref structBuff, structBuff.Length, ref structBuff, 0) == false)
 						{
 							throw new Exception("[eSPI]DeviceIOControl CSPI_IOCTL_EXCHANGE failed");
 						}
 						else
 						{
 							hEvent.WaitForSingleObject(Handle, uint.MaxValue);
-							SPIXP = ConvertBuffertoSPITP(dummy);
+							SPIXP = ConvertBuffertoSPITP(structBuff);
 							OutBuffer = SPIXP.pRXBuf;
 							InBuffer = SPIXP.pTXBuf;
 							return NumBytes;
