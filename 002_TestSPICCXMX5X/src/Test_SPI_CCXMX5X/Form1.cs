@@ -49,8 +49,8 @@ namespace Test_SPI_CCXMX5X
 
             for (i = 0; i < nBufferSize; i++)
             {
-                bufTx[i] = (byte) 1;
-                bufRx[i] = (byte) 0xFF;
+                bufTx[i] = 1;
+                bufRx[i] = 0xFF;
             }
 
             hSPI.BitRate = Frequency * 1000000;
@@ -119,7 +119,7 @@ namespace Test_SPI_CCXMX5X
 
         private void cbDRCTL_SelectedIndexChanged(object sender, EventArgs e)
         {
-            hSPI.DataReadyControl = (eSPI.DRCTLvalue)(byte)cbDRCTL.SelectedIndex;
+            hSPI.DataReadyControl = (eSPI.DRCTLvalue)cbDRCTL.SelectedIndex;
         }
     }
 }
