@@ -181,12 +181,12 @@ namespace Target_Reboot
 			{
 				if(commandName == "Target_Reboot.Connect.Target_Reboot")
 				{
-					status = (vsCommandStatus)vsCommandStatus.vsCommandStatusEnabled |vsCommandStatus.vsCommandStatusSupported;
+					status = vsCommandStatus.vsCommandStatusEnabled |vsCommandStatus.vsCommandStatusSupported;
 					return;
 				}
 				else
 				{
-					status = (vsCommandStatus)vsCommandStatus.vsCommandStatusUnsupported;
+					status = vsCommandStatus.vsCommandStatusUnsupported;
 				}
 			}
 		}

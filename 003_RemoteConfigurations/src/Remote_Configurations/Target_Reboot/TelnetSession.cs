@@ -73,30 +73,30 @@ namespace Target_Reboot
 						{
 							int i;
 							bool answered = false; // a login or password answer starts the next receive itself
-							byte[] newarray= new byte[nBytesRec];
+							byte[] reply= new byte[nBytesRec];
 							
 							for (i=0;i<nBytesRec;i++)
 							{
 																
 								if (m_byBuff[i]==0xFF) //IAC: 0xFF
 								{
-									newarray[i]=0xFF;//IAC: 0xFF
+									reply[i]=0xFF;//IAC: 0xFF
 									i++;
 									if (i !=nBytesRec)
 									{
 									if (m_byBuff[i]==0xFB && m_byBuff[i+1]==0x01) //WILL
-										newarray[i]=0xFD; //DO	
+										reply[i]=0xFD; //DO	
 									else 
 										if (m_byBuff[i]==0xFB || m_byBuff[i]==0xFC)
-											newarray[i]=0xFE; //DON’T								
+											reply[i]=0xFE; //DON’T								
 										else
-											newarray[i]=0xFC; //WON’T
+											reply[i]=0xFC; //WON’T
 
 									i++;
 									}
 									
 									if (i != nBytesRec)
-									newarray[i]=m_byBuff[i];
+									reply[i]=m_byBuff[i];
 								}
 								else
 								{
@@ -121,15 +121,15 @@ namespace Target_Reboot
 										else
 											treboot.connection_finished();
 									
-									Array.Resize(ref newarray, i); // answer the options only, not the text after them
+									Array.Resize(ref reply, i); // answer the options only, not the text after them
 									i=nBytesRec;
 								}
 							}
 							
 							if (answered)
-								telnetSocket.Send(newarray, 0, newarray.Length, SocketFlags.None);
+								telnetSocket.Send(reply, 0, reply.Length, SocketFlags.None);
 							else
-								DoSend2(newarray);
+								DoSendAndReceive(reply);
 							
 						}
 						else
@@ -229,7 +229,7 @@ namespace Target_Reboot
             }
         }
 
-		public void DoSend2(byte[] bytes)
+		public void DoSendAndReceive(byte[] bytes)
         {
             try
             {
@@ -247,7 +247,7 @@ namespace Target_Reboot
             }
         }
 
-		public void DoSend3(string strText)
+		public void DoSendAndReceive(string strText)
         {
             try
             {
@@ -340,12 +340,12 @@ namespace Target_Reboot
 		}
 		private void send_user()
 		{
-			DoSend3(user+"\r\n");
+			DoSendAndReceive(user+"\r\n");
 		}
 
 		private void send_pass()
 		{
-			DoSend3(pass+"\r\n");
+			DoSendAndReceive(pass+"\r\n");
 		}
     }
 }

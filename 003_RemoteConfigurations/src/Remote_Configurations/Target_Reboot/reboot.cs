@@ -48,9 +48,9 @@ namespace Target_Reboot
             CDialog = new ConnectingDialog(ip.ToString());
             
             CDialog.Show();
-            System.Threading.ThreadStart start1 = new System.Threading.ThreadStart(test_connection);
-            System.Threading.Thread start2 = new System.Threading.Thread(start1);
-            start2.Start();  
+            System.Threading.ThreadStart start = new System.Threading.ThreadStart(test_connection);
+            System.Threading.Thread thread = new System.Threading.Thread(start);
+            thread.Start();  
 
             
         }

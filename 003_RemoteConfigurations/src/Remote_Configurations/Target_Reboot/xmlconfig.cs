@@ -9,7 +9,6 @@ namespace Target_Reboot
     {
         public static string readelement(string filename, string group, string myelement)
         {
-            int x=0;
             string res="";
 
             string jskdir;
@@ -65,7 +64,7 @@ namespace Target_Reboot
             oXml.Load(jskdir + filename);
             XmlNode oNode = oXml.GetElementsByTagName(group)[0];
             XmlElement oXmlElem = (XmlElement) oNode;
-            res=oXmlElem.GetElementsByTagName(myelement)[x].InnerText;
+            res=oXmlElem.GetElementsByTagName(myelement)[0].InnerText;
             }
             catch
             {
