@@ -731,18 +731,18 @@ namespace Fentetor.Drivers.ConnectCore_MXF
         {
             //create a temp buffer in order to detect where the msg is truncated.
             int                 temp            = -1234567;
-            HSI2CPacket         t=HSI2CP;
+            HSI2CPacket         HSi2cP=HSI2CP;
 
             if (count > 512)
                 throw new Exception("[I2C]Buffer length bigger than 512bytes");
 
-            t.pbyBuf = Buffer;
-            t.wLen = (uint)count;
-            t.byRW=(byte)RWOperation.Read;
-            t.lpiResult = temp;
+            HSi2cP.pbyBuf = Buffer;
+            HSi2cP.wLen = (uint)count;
+            HSi2cP.byRW=(byte)RWOperation.Read;
+            HSi2cP.lpiResult = temp;
 
             // convert structure to userspace.
-            byte[] buffer=ConvertI2CPtoBuffer(t);
+            byte[] buffer=ConvertI2CPtoBuffer(HSi2cP);
 
             //receive buffers IOCTL
             byte[] OutBuf = null; 
@@ -754,8 +754,8 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 0))
             {
                 //Convert Result
-                t=ConvertBuffertoI2CP(buffer);
-                HSI2CP=t;
+                HSi2cP=ConvertBuffertoI2CP(buffer);
+                HSI2CP=HSi2cP;
 
                 // OutBuf - returned from helper - contains data.
                 for(int i =0; i < Math.Min(Buffer.Length,512); i++)
@@ -764,8 +764,8 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             }
 
             //Convert Result
-            t=ConvertBuffertoI2CP(buffer);
-            HSI2CP=t;
+            HSi2cP=ConvertBuffertoI2CP(buffer);
+            HSI2CP=HSi2cP;
 
             // OutBuf - returned from helper - contains data.
             for(int i = 0; i < Math.Min(Buffer.Length,512); i++)
@@ -782,18 +782,18 @@ namespace Fentetor.Drivers.ConnectCore_MXF
         {
             //create a temp buffer in order to detect where the mssage gets truncated.
             int                 temp            = -1234567;
-            HSI2CPacket         t=HSI2CP;
+            HSI2CPacket         HSi2cP=HSI2CP;
 
             if (count > 512)
                 throw new Exception("[I2C]Buffer length bigger than 512bytes");
 
-            t.pbyBuf = Buffer;
-            t.wLen = (uint)count;
-            t.byRW=(byte)RWOperation.Write;
-            t.lpiResult = temp;
+            HSi2cP.pbyBuf = Buffer;
+            HSi2cP.wLen = (uint)count;
+            HSi2cP.byRW=(byte)RWOperation.Write;
+            HSi2cP.lpiResult = temp;
 
             // convert structure to userspace.
-            byte[] buffer=ConvertI2CPtoBuffer(t);
+            byte[] buffer=ConvertI2CPtoBuffer(HSi2cP);
 
             //receive buffers IOCTL
             byte[] OutBuf = null; 
@@ -805,8 +805,8 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 0))
             {
                 //Convert Result
-                t=ConvertBuffertoI2CP(buffer);
-                HSI2CP=t;
+                HSi2cP=ConvertBuffertoI2CP(buffer);
+                HSI2CP=HSi2cP;
 
                 // OutBuf - returned from helper - contains data.
                 for(int i = 0; i < Math.Min(Buffer.Length,512); i++)
@@ -816,8 +816,8 @@ namespace Fentetor.Drivers.ConnectCore_MXF
             }
 
             //Convert Result
-            t=ConvertBuffertoI2CP(buffer);
-            HSI2CP=t;
+            HSi2cP=ConvertBuffertoI2CP(buffer);
+            HSI2CP=HSi2cP;
 
             // OutBuf - returned from helper - contains data.
             for(int i = 0; i < Math.Min(Buffer.Length,512); i++)
