@@ -202,7 +202,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 
         bool CheckTime(SystemTimeStruct sts)
         {
-            if (sts.Hour < 0 || sts.Hour > 24)
+            if (sts.Hour < 0 || sts.Hour > 23)
                 return false;
             if (sts.Minute < 0 || sts.Minute > 59)
                 return false;

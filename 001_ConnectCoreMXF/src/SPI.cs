@@ -216,6 +216,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                     this.InternalMode = SPIMode.Mode3;
                     break;
                 default:
+                    hSPI.CloseHandle();
                     throw new ArgumentException();
                    
             }
@@ -524,6 +525,10 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 }
                 set
                 {
+                    if (value.Length > this.cspTXBuf.GetSize())
+                    {
+                        this.cspTXBuf = new StructBuilder(value.Length);
+                    }
                     this.cspTXBuf.Set(0, value, value.Length);
                     this.cStructTP.SetStruct((int)WinStructOffsets.SPIXCHPACKET_BP_TXBUF, cspTXBuf); 
                 }
@@ -539,6 +544,10 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 }
                 set
                 {
+                    if (value.Length > this.cspRXBuf.GetSize())
+                    {
+                        this.cspRXBuf = new StructBuilder(value.Length);
+                    }
                     this.cspRXBuf.Set(0, value, value.Length);
                     this.cStructTP.SetStruct((int)WinStructOffsets.SPIXCHPACKET_BP_RXBUF, cspRXBuf); 
                 }
@@ -894,8 +903,8 @@ namespace Fentetor.Drivers.ConnectCore_MXF
                 // Read back the exchange packet, including the RX buffer
                 
                 this.SPIXP = this.ConvertBuffertoSPITP(structBuff);
-                OutBuffer = this.SPIXP.pRXBuf;
-                InBuffer = this.SPIXP.pTXBuf;
+                Array.Copy(this.SPIXP.pRXBuf, OutBuffer, Math.Min(OutBuffer.Length, this.SPIXP.pRXBuf.Length));
+                Array.Copy(this.SPIXP.pTXBuf, InBuffer, Math.Min(InBuffer.Length, this.SPIXP.pTXBuf.Length));
 
                 return NumBytes;
 

@@ -226,6 +226,10 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 				}
 				set
 				{
+					if (value.Length > cspTXBuf.GetSize())
+					{
+						cspTXBuf = new StructBuilder(value.Length);
+					}
 					cspTXBuf.Set(0, value, value.Length);
 					cStructTP.SetStruct(4, cspTXBuf);
 				}
@@ -242,6 +246,10 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 				}
 				set
 				{
+					if (value.Length > cspRXBuf.GetSize())
+					{
+						cspRXBuf = new StructBuilder(value.Length);
+					}
 					cspRXBuf.Set(0, value, value.Length);
 					cStructTP.SetStruct(8, cspRXBuf);
 				}
@@ -500,6 +508,7 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 					InternalMode = SPIMode.Mode3;
 					break;
 				default:
+					heSPI.CloseHandle();
 					throw new ArgumentException();
 			}
 
@@ -884,8 +893,8 @@ namespace Fentetor.Drivers.ConnectCore_MXF
 						{
 							hEvent.WaitForSingleObject(Handle, uint.MaxValue);
 							SPIXP = ConvertBuffertoSPITP(structBuff);
-							OutBuffer = SPIXP.pRXBuf;
-							InBuffer = SPIXP.pTXBuf;
+							Array.Copy(SPIXP.pRXBuf, OutBuffer, Math.Min(OutBuffer.Length, SPIXP.pRXBuf.Length));
+							Array.Copy(SPIXP.pTXBuf, InBuffer, Math.Min(InBuffer.Length, SPIXP.pTXBuf.Length));
 							return NumBytes;
 						}
 					}

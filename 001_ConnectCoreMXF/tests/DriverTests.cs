@@ -19,7 +19,7 @@ namespace ConnectCore_MXF.Tests
             byte[] rx = { 0xEE, 0xEE, 0xEE, 0xEE, 0xEE, 0xEE, 0xEE, 0xEE };
 
             Assert.Equal(6, spi.Transfer(ref tx, ref rx, 6));
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 0xEE, 0xEE }, SubArray(rx, 8));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 0xEE, 0xEE }, rx);
         }
 
         [Fact]
@@ -31,12 +31,19 @@ namespace ConnectCore_MXF.Tests
             byte[] tx = { 1, 2, 3, 4, 5, 6, 7, 8 };
             byte[] rx = new byte[8];
             Assert.Equal(5, spi.Transfer(ref tx, ref rx, 5));
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, SubArray(rx, 8));
+            Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6, 7, 8 }, rx);
+
+            // more than 512 bytes
+            tx = new byte[600];
+            tx[599] = 9;
+            rx = new byte[600];
+            Assert.Equal(600, spi.Transfer(ref tx, ref rx, 600));
+            Assert.Equal(tx, rx);
 
             spi.EnableLoopback = false;
             rx = new byte[8];
             spi.Transfer(ref tx, ref rx, 5);
-            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, SubArray(rx, 8));
+            Assert.Equal(new byte[] { 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, rx);
         }
 
         [Fact]
@@ -206,6 +213,8 @@ namespace ConnectCore_MXF.Tests
             time = Time(1999, 7, 14, 9, 30);
             Assert.Throws<Exception>(() => rtc.SystemTime = time);
             time = Time(2031, 7, 14, 9, 60);
+            Assert.Throws<Exception>(() => rtc.Alarm("app", time));
+            time = Time(2031, 7, 14, 24, 0);
             Assert.Throws<Exception>(() => rtc.Alarm("app", time));
         }
 

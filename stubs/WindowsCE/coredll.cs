@@ -38,6 +38,14 @@ namespace Fentetor.Imported
             }
         }
 
+        public static bool CloseHandle(IntPtr hObject)
+        {
+            lock (files)
+            {
+                return files.Remove(hObject);
+            }
+        }
+
         public static bool DeviceIoControl(IntPtr hDevice, uint dwIoControlCode, byte[] lpInBuffer, int nInBufferSize,
                                            byte[] lpOutBuffer, int nOutBufferSize, ref int lpBytesReturned, IntPtr lpOverlapped)
         {

@@ -15,6 +15,21 @@ namespace Fentetor.Common
             get { return this.hFile; }
         }
 
+        // The driver is closed when its owner is gone
+        ~DriverIO()
+        {
+            this.CloseHandle();
+        }
+
+        public void CloseHandle()
+        {
+            if (this.hFile != FileCodes.INVALID_HANDLE_VALUE)
+            {
+                coredll.CloseHandle(this.hFile);
+                this.hFile = FileCodes.INVALID_HANDLE_VALUE;
+            }
+        }
+
         public bool CreateFile(string FileName, GenericAccessRights Access, ShareMode Share,
                                CreationDisposition Disposition, FileAttrib Attributes)
         {
