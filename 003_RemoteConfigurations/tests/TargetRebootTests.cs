@@ -46,6 +46,35 @@ namespace Target_Reboot.Tests
         }
 
         [Fact]
+        public void Exec_WithoutAJumpStartKitKey_ReadsTheConfigurationInProgramFiles()
+        {
+            const string jskKey = @"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0";
+            string programFiles = Path.Combine(jskDir, "ProgramFiles");
+            string folder = Path.Combine(programFiles, "Fentetor", "Windows Embedded CE 6.0", "Add-ins", "Remote_Configurations");
+            Directory.CreateDirectory(folder);
+            TcpListener listener = Listen("Linux", "No");
+            File.Copy(Path.Combine(jskDir, "Add-ins", "Remote_Configurations", "Test.xml"), Path.Combine(folder, "Test.xml"), true);
+            Task<string> served = Task.Run(() => TelnetTarget.Program.Serve(listener, null, null));
+            Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
+            Environment.SetEnvironmentVariable("ProgramFiles(x86)", programFiles);
+            Registry.LocalMachine.DeleteSubKeyTree(jskKey);
+            Connect.reboot_checked = true;
+            try
+            {
+                using (Timer closer = MessageBoxCloser())
+                {
+                    Assert.True(Exec(new Connect(), Command));
+                    Assert.Equal("reboot", Pump(served));
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.CreateSubKey(jskKey).SetValue("JSKDir", jskDir);
+                listener.Stop();
+            }
+        }
+
+        [Fact]
         public void Exec_LogsInWhenTheOptionsComeWithTheLoginPrompt()
         {
             TcpListener listener = Listen("WinCE", "Yes");
@@ -211,6 +240,23 @@ namespace Target_Reboot.Tests
         private static void Click(Form form, string button)
         {
             ((Button)form.Controls[button]).PerformClick();
+        }
+
+        // Closes each message box as it opens, so that no test waits on one
+        private static Timer MessageBoxCloser()
+        {
+            Timer closer = new Timer();
+            closer.Interval = 50;
+            closer.Tick += delegate
+            {
+                foreach (Form open in Application.OpenForms.Cast<Form>().ToArray())
+                {
+                    if (open.GetType().DeclaringType == typeof(MessageBox))
+                        open.Close();
+                }
+            };
+            closer.Start();
+            return closer;
         }
 
         // Runs the message loop, as Visual Studio does, until the target has served and the dialogs are closed

@@ -22,6 +22,16 @@ namespace Target_Reboot
         {
         }
 
+        // Whether HKLM holds the key; the key opened to see is closed again
+        internal static bool KeyExists(string name)
+        {
+            RegistryKey key = Registry.LocalMachine.OpenSubKey(name);
+            if (key == null)
+                return false;
+            key.Close();
+            return true;
+        }
+
         public static string openconfig()
         {
 
@@ -29,9 +39,9 @@ namespace Target_Reboot
 
             //get path for configurations
 
-            if (Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Platform Builder\7.00") != null)
+            if (KeyExists(@"Software\Microsoft\Platform Builder\7.00"))
             {
-                if (Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7") != null)
+                if (KeyExists(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7"))
                 {
                     RegistryKey myKey;
 
@@ -57,7 +67,7 @@ namespace Target_Reboot
             }
             else
             {
-                if (Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0") != null)
+                if (KeyExists(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0"))
                 {
                     RegistryKey myKey;
 
@@ -87,13 +97,13 @@ namespace Target_Reboot
                 path = path + @"\Add-ins\Remote_Configurations\";
 
             RegistryKey key;
-            if (Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\VSAdd-ins") == null)
+            if (!KeyExists(@"Software\Fentetor\VSAdd-ins"))
             {
                 MessageBox.Show("You must save a configuration and make it default first with Target Admin Add-in.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return "failed";
             }
             else
-                key = Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\VSAdd-ins", RegistryKeyPermissionCheck.ReadWriteSubTree);
+                key = Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\VSAdd-ins", RegistryKeyPermissionCheck.ReadSubTree);
 
             try
             {
@@ -115,6 +125,7 @@ namespace Target_Reboot
 
             catch
             {
+                key.Close();
 
                 MessageBox.Show("There isn't any configuration set as default in the Target Administrator Add-in.", "Configuration Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return "failed";

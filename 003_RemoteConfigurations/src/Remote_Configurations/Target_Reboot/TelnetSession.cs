@@ -191,6 +191,7 @@ namespace Target_Reboot
 				}
 			else 
 				{
+					close();
 					MessageBox.Show("Couldn't connect to "+ address.ToString() +":"+ port.ToString() ,"Connection Error", MessageBoxButtons.OK, MessageBoxIcon.Hand);
 					treboot.connection_finished();
 					return false;
@@ -220,6 +221,8 @@ namespace Target_Reboot
 
                     telnetSocket.Send(byData, 0, byData.Length, SocketFlags.None);
 					
+					if (timer!=null)
+						timer.Dispose();
 					timer=new System.Threading.Timer(new TimerCallback(timer_timeout),null,2000,100);
                 }
             }

@@ -50,6 +50,7 @@ namespace Target_Reboot
             CDialog.Show();
             System.Threading.ThreadStart start = new System.Threading.ThreadStart(test_connection);
             System.Threading.Thread thread = new System.Threading.Thread(start);
+            working = true; // busy from now, not only once the thread runs
             thread.Start();  
 
             

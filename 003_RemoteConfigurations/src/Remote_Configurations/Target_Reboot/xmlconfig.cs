@@ -12,9 +12,9 @@ namespace Target_Reboot
             string res="";
 
             string jskdir;
-            if(Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Platform Builder\7.00") != null)
+            if(TelnetConfig.KeyExists(@"Software\Microsoft\Platform Builder\7.00"))
             {
-                if(Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7") != null)
+                if(TelnetConfig.KeyExists(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7"))
                 {
                     RegistryKey rk;
                     rk = Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7", RegistryKeyPermissionCheck.ReadSubTree);
@@ -25,17 +25,17 @@ namespace Target_Reboot
                      || !String.IsNullOrEmpty( Environment.GetEnvironmentVariable( "PROCESSOR_ARCHITEW6432" ) )
                    )
                 {
-                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles(x86)") + @"\Digi\Windows Embedded Compact 7";
+                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles(x86)") + @"\Fentetor\Windows Embedded Compact 7";
                 }
                 else
                 {
-                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles") + @"\Digi\Windows Embedded Compact 7";
+                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles") + @"\Fentetor\Windows Embedded Compact 7";
                 }
                 if (jskdir=="") jskdir=@"C:\Program Files\Fentetor\Windows Embedded Compact 7";
             }
             else
             {
-                if(Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0") != null)
+                if(TelnetConfig.KeyExists(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0"))
                 {
                     RegistryKey rk;
                     rk = Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0", RegistryKeyPermissionCheck.ReadSubTree);
@@ -46,11 +46,11 @@ namespace Target_Reboot
                      || !String.IsNullOrEmpty( Environment.GetEnvironmentVariable( "PROCESSOR_ARCHITEW6432" ) )
                    )
                 {
-                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles(x86)") + @"\Digi\Windows Embedded CE 6.0";
+                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles(x86)") + @"\Fentetor\Windows Embedded CE 6.0";
                 }
                 else
                 {
-                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles") + @"\Digi\Windows Embedded CE 6.0";
+                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles") + @"\Fentetor\Windows Embedded CE 6.0";
                 }
                 if (jskdir=="") jskdir=@"C:\Program Files\Fentetor\Windows Embedded CE 6.0";
             }
@@ -77,9 +77,9 @@ namespace Target_Reboot
         public static string[] listitems(string filename, string item)
         {
             string jskdir;
-            if(Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Platform Builder\7.00") != null)
+            if(TelnetConfig.KeyExists(@"Software\Microsoft\Platform Builder\7.00"))
             {
-                if(Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7") != null)
+                if(TelnetConfig.KeyExists(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7"))
                 {
                     RegistryKey rk;
                     rk = Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE7\Fentetor JumpStart Kit for Windows Embedded Compact 7", RegistryKeyPermissionCheck.ReadSubTree);
@@ -90,17 +90,17 @@ namespace Target_Reboot
                      || !String.IsNullOrEmpty( Environment.GetEnvironmentVariable( "PROCESSOR_ARCHITEW6432" ) )
                    )
                 {
-                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles(x86)") + @"\Digi\Windows Embedded Compact 7";
+                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles(x86)") + @"\Fentetor\Windows Embedded Compact 7";
                 }
                 else
                 {
-                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles") + @"\Digi\Windows Embedded Compact 7";
+                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles") + @"\Fentetor\Windows Embedded Compact 7";
                 }
                 if (jskdir=="") jskdir=@"C:\Program Files\Fentetor\Windows Embedded Compact 7";
             }
             else
             {
-                if(Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0") != null)
+                if(TelnetConfig.KeyExists(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0"))
                 {
                     RegistryKey rk;
                     rk = Registry.LocalMachine.OpenSubKey(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0", RegistryKeyPermissionCheck.ReadSubTree);
@@ -111,11 +111,11 @@ namespace Target_Reboot
                      || !String.IsNullOrEmpty( Environment.GetEnvironmentVariable( "PROCESSOR_ARCHITEW6432" ) )
                    )
                 {
-                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles(x86)") + @"\Digi\Windows Embedded CE 6.0";
+                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles(x86)") + @"\Fentetor\Windows Embedded CE 6.0";
                 }
                 else
                 {
-                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles") + @"\Digi\Windows Embedded CE 6.0";
+                    jskdir=Environment.GetEnvironmentVariable( "ProgramFiles") + @"\Fentetor\Windows Embedded CE 6.0";
                 }
                 if (jskdir=="") jskdir=@"C:\Program Files\Fentetor\Windows Embedded CE 6.0";
             }
