@@ -18,6 +18,7 @@ namespace Target_Reboot.Tests
     public class TargetRebootTests
     {
         private const string Command = "Target_Reboot.Connect.Target_Reboot";
+        private const string JskKey = @"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0";
         private static readonly string jskDir = Path.Combine(Path.GetTempPath(), "jsk-" + Guid.NewGuid().ToString("N"));
 
         static TargetRebootTests()
@@ -26,7 +27,7 @@ namespace Target_Reboot.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(jskDir, "registry"));
             Directory.CreateDirectory(Path.Combine(jskDir, "Add-ins", "Remote_Configurations"));
             Directory.CreateDirectory(Path.Combine(jskDir, "Add-ins", "Resources", "Devices"));
-            Registry.LocalMachine.CreateSubKey(@"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0")
+            Registry.LocalMachine.CreateSubKey(JskKey)
                                  .SetValue("JSKDir", jskDir);
             Registry.LocalMachine.CreateSubKey(@"Software\Fentetor\VSAdd-ins").SetValue("Configuration", "Test.xml");
         }
@@ -48,7 +49,6 @@ namespace Target_Reboot.Tests
         [Fact]
         public void Exec_WithoutAJumpStartKitKey_ReadsTheConfigurationInProgramFiles()
         {
-            const string jskKey = @"Software\Fentetor\JumpStart Kit\WinCE6\Fentetor JumpStart Kit for Windows Embedded CE 6.0";
             string programFiles = Path.Combine(jskDir, "ProgramFiles");
             string folder = Path.Combine(programFiles, "Fentetor", "Windows Embedded CE 6.0", "Add-ins", "Remote_Configurations");
             Directory.CreateDirectory(folder);
@@ -57,7 +57,7 @@ namespace Target_Reboot.Tests
             Task<string> served = Task.Run(() => TelnetTarget.Program.Serve(listener, null, null));
             Environment.SetEnvironmentVariable("ProgramFiles", programFiles);
             Environment.SetEnvironmentVariable("ProgramFiles(x86)", programFiles);
-            Registry.LocalMachine.DeleteSubKeyTree(jskKey);
+            Registry.LocalMachine.DeleteSubKeyTree(JskKey);
             Connect.reboot_checked = true;
             try
             {
@@ -69,7 +69,7 @@ namespace Target_Reboot.Tests
             }
             finally
             {
-                Registry.LocalMachine.CreateSubKey(jskKey).SetValue("JSKDir", jskDir);
+                Registry.LocalMachine.CreateSubKey(JskKey).SetValue("JSKDir", jskDir);
                 listener.Stop();
             }
         }
